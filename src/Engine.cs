@@ -81,7 +81,7 @@ namespace GarviVan {
             if(!Directory.Exists(game)){
                 string archive=Path.Combine(o.Root,"cache","pack.zip");
                 using(var payload=Assembly.GetExecutingAssembly().GetManifestResourceStream("PookiePayload"))using(var output=File.Create(archive)){if(payload==null)throw new Exception("Le pack est absent du fichier d’installation.");payload.CopyTo(output);}
-                if(!Valid(archive,"fdb0e118be793f783c932af9e78c95ec5c473d36c71ddeade93f55e9165c3c28",true))throw new Exception("Ce fichier d’installation est incomplet. Télécharge-le à nouveau.");
+                if(!Valid(archive,"469e4b1ee8de4ff3dd161330c10c9674ea5a62c85cb535c6ee03f27202f5d4e7",true))throw new Exception("Ce fichier d’installation est incomplet. Télécharge-le à nouveau.");
                 // Extraction goes to a uniquely named stage and is verified before a single
                 // Directory.Move publishes it, so "game" exists only when complete.
                 string stage=Path.Combine(o.Root,"cache","pack-"+Guid.NewGuid().ToString("N"));Extract(archive,stage);VerifyGame(stage);
@@ -139,7 +139,7 @@ namespace GarviVan {
             string staged=Path.Combine(root,"cache","upgrade.zip");
             // The stream is not checked for null here, unlike in the first install.
             using(var payload=Assembly.GetExecutingAssembly().GetManifestResourceStream("PookiePayload"))using(var output=File.Create(staged))payload.CopyTo(output);
-            if(!Valid(staged,"fdb0e118be793f783c932af9e78c95ec5c473d36c71ddeade93f55e9165c3c28",true))throw new IOException("Le fichier de mise à jour est incomplet.");
+            if(!Valid(staged,"469e4b1ee8de4ff3dd161330c10c9674ea5a62c85cb535c6ee03f27202f5d4e7",true))throw new IOException("Le fichier de mise à jour est incomplet.");
             string stage=Path.Combine(root,"cache","upgrade-"+Guid.NewGuid().ToString("N"));Extract(staged,stage);VerifyGame(stage);UpgradePackFiles(root,game,stage);
         }
         static Dictionary<string,string> Manifest(string game){

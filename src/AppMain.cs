@@ -55,7 +55,7 @@ namespace GarviVan
                 // With --report set, no message box is shown, so unattended runs never block on a
                 // dialog.
                 if (report != null) File.WriteAllText(report, ex.ToString());
-                else MessageBox.Show(ex.Message, "GarviVan.", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                else MessageBox.Show(ex.Message, "GarviVan.", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return 1;
             }
         }

@@ -309,8 +309,9 @@ namespace GarviVan {
                 // beside the destination so the swap stays on one volume.
                 if(File.Exists(destination) && Hash(destination)==Hash(file))continue;string replacement=LongPath(destination+".pookie-"+Guid.NewGuid().ToString("N"));File.Copy(LongPath(file),replacement);
                 // Replaced files are kept under the backups folder with a tick suffix, so repeated
-                // merges never overwrite an older backup.
-                if(File.Exists(destination)){string backup=SafePath(backups,relative+"."+DateTime.UtcNow.Ticks+".bak");Directory.CreateDirectory(Path.GetDirectoryName(backup));File.Replace(replacement,destination,backup);}else File.Move(replacement,destination);
+                // merges never overwrite an older backup. The backup is made beside the destination
+                // first, as File.Replace deletes one on another volume, and then moved there.
+                if(File.Exists(destination)){string backup=SafePath(backups,relative+"."+DateTime.UtcNow.Ticks+".bak");Directory.CreateDirectory(Path.GetDirectoryName(backup));File.Replace(replacement,destination,replacement+".bak");File.Move(replacement+".bak",backup);}else File.Move(replacement,destination);
             }
         }
         /// <summary>

@@ -180,14 +180,14 @@ namespace GarviVan {
             if(removed.Count==0 && added.Count==0)return;
             // The tick count keeps each upgrade's backup folder apart from earlier ones.
             string backup=Path.Combine(root,"backups","pack-"+DateTime.UtcNow.Ticks);Directory.CreateDirectory(Path.Combine(backup,"mods"));
-            string marker=Path.Combine(game,"fenvavia-files.sha256");File.Copy(marker,Path.Combine(backup,"fenvavia-files.sha256"));var moved=new List<string>();var copied=new List<string>();
+            string manifestPath=Path.Combine(game,"fenvavia-files.sha256");File.Copy(manifestPath,Path.Combine(backup,"fenvavia-files.sha256"));var moved=new List<string>();var copied=new List<string>();
             try{
                 foreach(string p in removed){File.Move(SafePath(game,p),SafePath(backup,p));moved.Add(p);}
                 // The path is recorded before the copy, so a copy that fails partway still has its
                 // partial file deleted by the rollback.
                 foreach(string p in added){copied.Add(p);File.Copy(SafePath(stage,p),SafePath(game,p));}
-                File.Copy(Path.Combine(stage,"fenvavia-files.sha256"),marker,true);VerifyGame(game);
-            }catch{foreach(string p in copied)if(File.Exists(SafePath(game,p)))File.Delete(SafePath(game,p));foreach(string p in moved)File.Move(SafePath(backup,p),SafePath(game,p));File.Copy(Path.Combine(backup,"fenvavia-files.sha256"),marker,true);throw;}
+                File.Copy(Path.Combine(stage,"fenvavia-files.sha256"),manifestPath,true);VerifyGame(game);
+            }catch{foreach(string p in copied)if(File.Exists(SafePath(game,p)))File.Delete(SafePath(game,p));foreach(string p in moved)File.Move(SafePath(backup,p),SafePath(game,p));File.Copy(Path.Combine(backup,"fenvavia-files.sha256"),manifestPath,true);throw;}
             // Helper files are copied only after the mod swap has been verified, and each existing
             // helper is backed up before it is overwritten.
             foreach(string helper in new[]{"fenvavia.ico","fenvavia.png","fenvavia-pack.json","INSTALLATION-ET-AIDE.md","LIRE-LE-WIKI.md"})if(File.Exists(Path.Combine(stage,helper))){if(File.Exists(Path.Combine(game,helper)))File.Copy(Path.Combine(game,helper),Path.Combine(backup,helper));File.Copy(Path.Combine(stage,helper),Path.Combine(game,helper),true);}
@@ -195,14 +195,14 @@ namespace GarviVan {
         static async Task<string> PrepareJava(InstallOptions o,Action<InstallProgress> progress,CancellationToken ct){
             if(o.JavaOverride!=null){if(!File.Exists(o.JavaOverride))throw new IOException("Java de test absent.");return o.JavaOverride;}
             // An installed runtime is reused as is.
-            string plain=Path.Combine(o.Root,"java"),java=Path.Combine(o.Root,"java","jdk-21.0.13+9-jre","bin","java.exe");if(File.Exists(java))return java;
+            string javaFolder=Path.Combine(o.Root,"java"),java=Path.Combine(o.Root,"java","jdk-21.0.13+9-jre","bin","java.exe");if(File.Exists(java))return java;
             string archive=Path.Combine(o.Root,"cache","java.zip");
             await Download("https://github.com/adoptium/temurin21-binaries/releases/download/jdk-21.0.13%2B9/OpenJDK21U-jre_x64_windows_hotspot_21.0.13_9.zip",archive,"2332c0b4cff6bed722da3567c91d5e47568bcba863fa4945d0a8d6fc76158628",true,(n,t)=>progress(new InstallProgress(0,Percent(1,14,n,t),"Java · "+Megabytes(n,t))),ct).ConfigureAwait(false);
             string stage=Path.Combine(o.Root,"cache","java-"+Guid.NewGuid().ToString("N"));Extract(archive,stage);
             if(!File.Exists(Path.Combine(stage,"jdk-21.0.13+9-jre","bin","java.exe")))throw new IOException("Java n’a pas pu être préparé.");
             // A leftover Java folder without java.exe is not overwritten. It stops the install.
-            if(Directory.Exists(plain))throw new IOException("Le dossier Java est incomplet. Consulte le journal d’installation.");
-            Directory.Move(stage,plain);return java;
+            if(Directory.Exists(javaFolder))throw new IOException("Le dossier Java est incomplet. Consulte le journal d’installation.");
+            Directory.Move(stage,javaFolder);return java;
         }
         static string Megabytes(long n,long total){return (n/1048576)+" / "+(total/1048576)+" Mo";}
         /// <summary>
